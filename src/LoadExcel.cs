@@ -74,12 +74,10 @@ namespace exceltoxml
             DataRow colname = clonecolname(result.Tables[tableidx]);
             DataRow coltype = clonecoltype(result.Tables[tableidx]);
             // With this flag on, the first row becomes column headers, so rows 0 and 1 of the
-            // re-read table are the type row and the first data row... both RemoveAt(0) calls
-            // below drop exactly the type row and the header-shifted row counted from the new
-            // start.
+            // re-read table are the type row and the first data row; RemoveAt(0) below drops the
+            // type row alone.
             excel.IsFirstRowAsColumnNames = true;
             result = excel.AsDataSet();
-            result.Tables[tableidx].Rows.RemoveAt(0);
             result.Tables[tableidx].Rows.RemoveAt(0);
             string tablename = result.Tables[tableidx].TableName;
 
