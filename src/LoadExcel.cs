@@ -35,6 +35,7 @@ namespace exceltoxml
             {
                 procresult(excelReader, file, i);
             }
+            excelReader.Close();
         }
 
         string genxmlfilepath(string tablename, string file)
@@ -71,6 +72,11 @@ namespace exceltoxml
         void procresult(IExcelDataReader excel, string file, int tableidx)
         {
             DataSet result = excel.AsDataSet();
+            // A sheet without its name and type rows has nothing to write.
+            if (result.Tables[tableidx].Rows.Count < 2)
+            {
+                return;
+            }
             DataRow colname = clonecolname(result.Tables[tableidx]);
             DataRow coltype = clonecoltype(result.Tables[tableidx]);
             // With this flag on, the first row becomes column headers, so rows 0 and 1 of the

@@ -12,6 +12,8 @@ namespace Excel
         bool IsFirstRowAsColumnNames { get; set; }
 
         DataSet AsDataSet();
+
+        void Close();
     }
 
     public static class ExcelReaderFactory
@@ -82,6 +84,14 @@ namespace Excel
                 result.Tables.Add(table);
             } while (_reader.NextResult());
             return result;
+        }
+
+        /// <summary>
+        /// Closes the reader and the stream it reads.
+        /// </summary>
+        public void Close()
+        {
+            _reader.Close();
         }
     }
 }
