@@ -23,12 +23,10 @@ namespace exceltoxml
         public void loadfile(string file)
         {
             FileStream stream = File.Open(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            string extend = Path.GetExtension(file);
 
-            IExcelDataReader excelReader = null;
             // Every file is opened as .xlsx whatever its extension; the list only ever holds
             // *.xlsx matches.
-            excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
+            IExcelDataReader excelReader = ExcelReaderFactory.CreateOpenXmlReader(stream);
             // The first AsDataSet call is made only to count the sheets.
             int tableCount = excelReader.AsDataSet().Tables.Count;
             for (int i = 0; i < tableCount; ++i)
