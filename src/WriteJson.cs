@@ -12,7 +12,7 @@ namespace exceltoxml
         {
             // The JSON file takes the XML file's base name with a .txt extension, e.g. "item.xml"
             // becomes "item.txt".
-            string filename = Path.GetFileNameWithoutExtension(Path.GetFileName(xmlfilename));
+            string filename = Path.GetFileNameWithoutExtension(xmlfilename);
             filename += ".txt";
             JsonSerializerSettings setting = new JsonSerializerSettings
             {

@@ -40,7 +40,7 @@ namespace exceltoxml
                 for (int k = 0; k < row.ItemArray.Length; ++k)
                 {
                     string name = getname(k);
-                    string data = (string)row.ItemArray[k].ToString();
+                    string data = row.ItemArray[k].ToString();
                     // Columns without a name in the name row are not written.
                     if (name.Length <= 0)
                     {
